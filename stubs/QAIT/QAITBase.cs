@@ -1,5 +1,4 @@
-// Stand-in for Quest's QAITBase library, written from the Litespeed adapter's calls alone:
-// the host's interfaces, and the adapter description that the host reads as XML.
+// Stand-in for Quest's QAITBase library, written from the Litespeed adapter's calls alone.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,7 +45,6 @@ namespace QAITBase
         public Boolean Visible = true;
         public String LicenseType;
 
-        // The adapter hands in no reader: the details start empty.
         public Licensing(XmlReader reader)
         {
         }
@@ -61,26 +59,20 @@ namespace QAITBase
             get
             {
                 StringWriter text = new StringWriter();
-                using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true }))
+                XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true });
+                writer.WriteStartElement("adapter");
+                foreach (Platform platform in this.Platforms)
                 {
-                    writer.WriteStartElement("adapter");
-                    foreach (Platform platform in this.Platforms)
+                    Start(writer, "platform", "name", platform.Name);
+                    foreach (Program program in platform.Programs)
                     {
-                        Start(writer, "platform", "name", platform.Name);
-                        foreach (Program program in platform.Programs)
+                        Start(writer, "program", "name", program.Name, "version", program.Version.ToString(), "displayName", program.DisplayName, "defaultFeature", program.DefaultFeature, "howLicensed", program.LicensingInfo.HowLicensed, "licenseVisible", XmlConvert.ToString(program.LicensingInfo.Visible), "licenseType", program.LicensingInfo.LicenseType);
+                        foreach (Feature feature in program.Features)
                         {
-                            Start(writer, "program", "name", program.Name, "version", program.Version.ToString(), "displayName", program.DisplayName, "defaultFeature", program.DefaultFeature);
-                            Licensing licensing = program.LicensingInfo;
-                            Start(writer, "licensing", "howLicensed", licensing.HowLicensed, "visible", XmlConvert.ToString(licensing.Visible), "licenseType", licensing.LicenseType);
-                            writer.WriteEndElement();
-                            foreach (Feature feature in program.Features)
+                            Start(writer, "feature", "name", feature.Name, "guid", feature.Guid.ToString(), "displayName", feature.DisplayName, "description", feature.Description, "licensed", feature.Licensed, "needsConnection", XmlConvert.ToString(feature.NeedsConnection));
+                            foreach (String parameter in feature.Parameters)
                             {
-                                Start(writer, "feature", "name", feature.Name, "guid", feature.Guid.ToString(), "displayName", feature.DisplayName, "description", feature.Description, "licensed", feature.Licensed, "needsConnection", XmlConvert.ToString(feature.NeedsConnection));
-                                foreach (String parameter in feature.Parameters)
-                                {
-                                    writer.WriteElementString("parameter", parameter);
-                                }
-                                writer.WriteEndElement();
+                                writer.WriteElementString("parameter", parameter);
                             }
                             writer.WriteEndElement();
                         }
@@ -88,6 +80,8 @@ namespace QAITBase
                     }
                     writer.WriteEndElement();
                 }
+                writer.WriteEndElement();
+                writer.Close();
                 return text.ToString();
             }
         }
@@ -104,7 +98,7 @@ namespace QAITBase
 
     public class PlatformList : List<Platform>
     {
-        // The platform of that name, added the first time that it is asked for.
+        // added the first time that it is asked for
         public Platform this[String name]
         {
             get

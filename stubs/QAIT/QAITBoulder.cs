@@ -1,5 +1,4 @@
 // Stand-in for Quest's QAITBoulder library, written from the Litespeed adapter's calls alone.
-// It reads the plain XML boulder file that README shows.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
-// Stand-in for Litespeed for SQL Server's SLS.exe. "SLS.exe /install" registers its own folder as
-// Litespeed's InstallPath; started any other way, it prints its arguments and appends them as one line
-// to SLS.log beside itself.
+// Stand-in for Litespeed for SQL Server's SLS.exe (see README).
 using System;
 using System.IO;
 using Microsoft.Win32;

@@ -5,11 +5,12 @@ using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using QAITBase;
+using QAITHost;
 using Xunit;
 
 namespace LitespeedQAITAdapter.Tests
 {
-    // The tests share the registry and SLS.log: xunit runs the tests of one class one after another.
+    // The tests share the registry and SLS.log: one class, so xunit runs them one at a time.
     public class AdapterTests
     {
         private const String KeyName = @"Software\Imceda\SQLLiteSpeed";
@@ -47,7 +48,7 @@ namespace LitespeedQAITAdapter.Tests
         [Fact]
         public void BackupDatabaseStartsSlsWithTheSqlLoginOfTheBoulderFile()
         {
-            Assert.Equal(ExecuteResult.Success, this.Execute("MSS", "BackupDatabase", "<boulder><SQLServerConnectionProfile Server=\"db1\" Login_Name=\"sa\" Windows_authentication=\"false\"/><context name=\"password\">secret</context><context name=\"databasename\">Sales</context></boulder>"));
+            Assert.Equal(ExecuteResult.Success, this.Execute("MSS", "BackupDatabase", this.folder + "backup.boulder.xml"));
             Assert.Equal("CONNECTSTRING={Feature=Backup;WindowsAuth=False;Server=db1;DatabaseName=Sales;Username=sa;Password=secret;}", this.Started());
         }
 
@@ -55,7 +56,9 @@ namespace LitespeedQAITAdapter.Tests
         [Fact]
         public void RestoreDatabaseStartsSlsWithWindowsAuthentication()
         {
-            Assert.Equal(ExecuteResult.Success, this.Execute("mss", "RestoreDatabase", "<boulder><OracleConnectionProfile/><SQLServerConnectionProfile Server=\"db2\" Windows_authentication=\"true\"/><context name=\"databasename\">Sales</context></boulder>"));
+            String boulderfile = Path.GetTempFileName();
+            File.WriteAllText(boulderfile, "<boulder><OracleConnectionProfile/><SQLServerConnectionProfile Server=\"db2\" Windows_authentication=\"true\"/><context name=\"databasename\">Sales</context></boulder>");
+            Assert.Equal(ExecuteResult.Success, this.Execute("mss", "RestoreDatabase", boulderfile));
             Assert.Equal("CONNECTSTRING={Feature=Restore;WindowsAuth=True;Server=db2;DatabaseName=Sales;}", this.Started());
         }
 
@@ -66,6 +69,7 @@ namespace LitespeedQAITAdapter.Tests
             Assert.Equal(EnterLicenseResult.Accepted, this.adapter.EnterLicense("SQLLitespeed", "MSS", "any key", "", out licence));
             Assert.Equal("Litespeed is licensed on a per server basis", licence.HowLicensed);
         }
+
         [Theory]
         [InlineData("ORA", "LaunchApplication")]
         [InlineData("MSS", "ExportDatabase")]
@@ -85,20 +89,15 @@ namespace LitespeedQAITAdapter.Tests
             Assert.Equal(String.Empty, this.adapter.Describe());
             Assert.Equal(ExecuteResult.Failed, this.Execute("MSS", "LaunchApplication", null));
         }
+
         private void Install(String installPath)
         {
             Registry.LocalMachine.CreateSubKey(KeyName).SetValue("InstallPath", installPath);
         }
 
-        private ExecuteResult Execute(String platform, String feature, String boulder)
+        private ExecuteResult Execute(String platform, String feature, String boulderfile)
         {
-            String boulderfile = null;
-            if (boulder != null)
-            {
-                boulderfile = Path.GetTempFileName();
-                File.WriteAllText(boulderfile, boulder);
-            }
-            return this.adapter.Execute(new TestParams(platform, feature, boulderfile));
+            return this.adapter.Execute(new LaunchParams(platform, feature, boulderfile));
         }
 
         // The line that SLS logged, waited for a bounded time since the adapter does not wait for SLS.
@@ -110,40 +109,6 @@ namespace LitespeedQAITAdapter.Tests
                 Thread.Sleep(100);
             }
             return File.ReadAllText(log).TrimEnd();
-        }
-
-        private class TestParams : IParams
-        {
-            private readonly String platform;
-            private readonly String feature;
-            private readonly String boulderfile;
-
-            public TestParams(String platform, String feature, String boulderfile)
-            {
-                this.platform = platform;
-                this.feature = feature;
-                this.boulderfile = boulderfile;
-            }
-
-            public String Platform()
-            {
-                return this.platform;
-            }
-
-            public String Feature()
-            {
-                return this.feature;
-            }
-
-            public Boolean BoulderFileValid()
-            {
-                return File.Exists(this.boulderfile);
-            }
-
-            public String Boulderfile()
-            {
-                return this.boulderfile;
-            }
         }
     }
 }
