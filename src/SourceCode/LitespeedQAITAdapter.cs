@@ -169,25 +169,25 @@ namespace LitespeedQAITAdapter
                 feature.DisplayName = "Litespeed for SQL Server";
                 feature.Licensed = prog.LicensingInfo.LicenseType;
 
-                Feature feature2 = prog.Features.Add(this.backupFeatureString, this.GetAdaptorGUID());
-                feature2.Description = "Backup a SQL Server database.";
-                feature2.DisplayName = "SQL Server backup";
-                feature2.Licensed = prog.LicensingInfo.LicenseType;
-                feature2.NeedsConnection = true;
-                feature2.Parameters.Add("AdditionalContext (Optional): Password - password required to connect to the database");
-                feature2.Parameters.Add("AdditionalContext (Optional): DatabaseName - database to perform the backup on");
-                feature2.Parameters.Add("If only connection information is provided, Litespeed will popup a backup wizard for that connection");
-                feature2.Parameters.Add("If no data is provided the default action will be to launch the application");
+                Feature backupFeature = prog.Features.Add(this.backupFeatureString, this.GetAdaptorGUID());
+                backupFeature.Description = "Backup a SQL Server database.";
+                backupFeature.DisplayName = "SQL Server backup";
+                backupFeature.Licensed = prog.LicensingInfo.LicenseType;
+                backupFeature.NeedsConnection = true;
+                backupFeature.Parameters.Add("AdditionalContext (Optional): Password - password required to connect to the database");
+                backupFeature.Parameters.Add("AdditionalContext (Optional): DatabaseName - database to perform the backup on");
+                backupFeature.Parameters.Add("If only connection information is provided, Litespeed will popup a backup wizard for that connection");
+                backupFeature.Parameters.Add("If no data is provided the default action will be to launch the application");
 
-                Feature feature3 = prog.Features.Add(this.restoreFeatureString, this.GetAdaptorGUID());
-                feature3.Description = "Restore a SQL Server database.";
-                feature3.DisplayName = "SQL Server restore";
-                feature3.Licensed = prog.LicensingInfo.LicenseType;
-                feature3.NeedsConnection = true;
-                feature3.Parameters.Add("AdditionalContext (Optional): Password - password required to connect to the database");
-                feature3.Parameters.Add("AdditionalContext (Optional): DatabaseName - database to perform the restore on");
-                feature3.Parameters.Add("If only connection information is provided, Litespeed will popup a restore wizard for that connection");
-                feature3.Parameters.Add("If no data is provided the default action will be to launch the application");
+                Feature restoreFeature = prog.Features.Add(this.restoreFeatureString, this.GetAdaptorGUID());
+                restoreFeature.Description = "Restore a SQL Server database.";
+                restoreFeature.DisplayName = "SQL Server restore";
+                restoreFeature.Licensed = prog.LicensingInfo.LicenseType;
+                restoreFeature.NeedsConnection = true;
+                restoreFeature.Parameters.Add("AdditionalContext (Optional): Password - password required to connect to the database");
+                restoreFeature.Parameters.Add("AdditionalContext (Optional): DatabaseName - database to perform the restore on");
+                restoreFeature.Parameters.Add("If only connection information is provided, Litespeed will popup a restore wizard for that connection");
+                restoreFeature.Parameters.Add("If no data is provided the default action will be to launch the application");
 
                 prog.DefaultFeature = this.launchFeatureString;
 
